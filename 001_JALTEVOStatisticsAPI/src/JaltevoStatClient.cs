@@ -41,10 +41,9 @@ namespace JALTEVO.StatisticsAPI
 
         public void KillWorker()
         {
-            this.stopWork = true;
-            // Adds a no-op job so the blocking Take returns and the loop can see the stop flag;
-            // without it the worker could wait forever on an empty queue.
-            this.workerJobQueue.Add(() => { });
+            // Queues a job that sets the stop flag, so the jobs queued before it run first and the
+            // blocking Take returns even on an empty queue.
+            this.workerJobQueue.Add(() => { this.stopWork = true; });
         }
 
         /// <summary>
@@ -66,13 +65,12 @@ namespace JALTEVO.StatisticsAPI
 
         public void PostLauncherDonateReaction(LauncherDonateReaction reaction)
         {
-            // The job only starts the POST. The returned task is not awaited, so the worker moves
-            // on before the server replies.
+            // The job waits for the POST, so the worker moves on only once the server replied.
             this.workerJobQueue.Add(() =>
                 this.httpClient.PostAsJsonAsync(
                     $"http://{this.hostname}:{this.port}/api/jaltevo/v{CurrentApiVersion}/telemetry/launcher/donate_reaction",
                     reaction
-                )
+                ).Wait()
             );
         }
         public void PostLauncherUpdateReaction(LauncherUpdateReaction reaction)
@@ -81,7 +79,7 @@ namespace JALTEVO.StatisticsAPI
                 this.httpClient.PostAsJsonAsync(
                     $"http://{this.hostname}:{this.port}/api/jaltevo/v{CurrentApiVersion}/telemetry/launcher/update_reaction",
                     reaction
-                )
+                ).Wait()
             );
         }
     }
