@@ -15,8 +15,8 @@ namespace JALTEVO.Updater
     /// </summary>
     public class JaltevoUpdater
     {
-        public static readonly string UpdaterRepoRoot = "https://updater-info.example/main";
-        public static readonly string GameFSRuleSetUrl = "https://ruleset.example/main/ruleset.json";
+        public static string UpdaterRepoRoot = "https://updater-info.example/main";
+        public static string GameFSRuleSetUrl = "https://ruleset.example/main/ruleset.json";
         public static readonly string VersionMetaFilename = "JALTEVO.VersionMeta.json";
         public static readonly string ReleaseArchiveFilename = "JALTEVO.CurrentVersion.zip";
         /// <summary>
