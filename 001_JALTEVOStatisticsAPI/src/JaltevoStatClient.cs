@@ -36,6 +36,9 @@ namespace JALTEVO.StatisticsAPI
                     }
                 }
             );
+            // A background thread, so a host that exits without KillWorker is not kept alive;
+            // JoinWorker lets the queued jobs finish first.
+            this.workerThread.IsBackground = true;
             this.workerThread.Start();
         }
 

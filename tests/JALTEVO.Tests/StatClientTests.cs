@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using JALTEVO.StatisticsAPI;
 using JALTEVO.StatisticsAPI.Model;
@@ -52,6 +54,16 @@ namespace JALTEVO.Tests
             client.PostLauncherDonateReaction(new LauncherDonateReaction { HasAccepted = false });
 
             await Task.Run(client.JoinWorker).WaitAsync(TimeSpan.FromSeconds(30));
+        }
+
+        [Fact]
+        public void WorkerDoesNotKeepTheHostAlive()
+        {
+            var client = new JaltevoStatClient("127.0.0.1", FreePort());
+            var worker = (Thread)typeof(JaltevoStatClient).GetField("workerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+
+            Assert.True(worker.IsBackground);
+            client.JoinWorker();
         }
     }
 }
