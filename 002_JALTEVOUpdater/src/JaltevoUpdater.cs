@@ -63,9 +63,7 @@ namespace JALTEVO.Updater
             }
 
             string data = File.ReadAllText(LocalVersionMetaPath);
-            UpdateVersionMetadata model = JsonSerializer.Deserialize<UpdateVersionMetadata>(data);
-            
-            return model;
+            return JsonSerializer.Deserialize<UpdateVersionMetadata>(data);
         }
 
         public UpdateVersionMetadata GetRemoteVersionMetadata()
@@ -73,9 +71,7 @@ namespace JALTEVO.Updater
             // Blocks on the request; stray NUL characters and surrounding whitespace are stripped
             // before parsing.
             string data = httpClient.GetStringAsync(this.GetVersionMetaLink()).Result.Replace("\0", string.Empty).Trim();
-            UpdateVersionMetadata model = JsonSerializer.Deserialize<UpdateVersionMetadata>(data);
-
-            return model;
+            return JsonSerializer.Deserialize<UpdateVersionMetadata>(data);
         }
 
         /// <summary>
@@ -89,9 +85,7 @@ namespace JALTEVO.Updater
 
             if (local is null) return true;
 
-            var result = local.UpdateTS != remote.UpdateTS;
-
-            return result;
+            return local.UpdateTS != remote.UpdateTS;
         }
 
 
