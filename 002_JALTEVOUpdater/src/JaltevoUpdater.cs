@@ -25,8 +25,8 @@ namespace JALTEVO.Updater
         /// </summary>
         public static readonly string RemoteVersionMetaLink = $"/{VersionMetaFilename}";
         public static readonly string RemoteReleaseArchiveLink = $"/{ReleaseArchiveFilename}";
-        public static readonly string RemoteClosedBetaVersionMetaLink = $"/cb/latest/meta";
-        public static readonly string RemoteClosedBetaVersionArchiveLink = $"/cb/latest/archive";
+        public static readonly string RemoteClosedBetaVersionMetaLink = "/cb/latest/meta";
+        public static readonly string RemoteClosedBetaVersionArchiveLink = "/cb/latest/archive";
         /// <summary>
         /// Relative to the working directory, not the executable's folder.
         /// </summary>
